@@ -1,0 +1,5 @@
+// Stand-in for the UnifiedUI.Theme assembly of the Maps host: the button that tilesetiqmcontrol.xaml names.
+namespace UnifiedUI.Controls
+{
+    public class ImageButton : System.Windows.Controls.Button { }
+}
