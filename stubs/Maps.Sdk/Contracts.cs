@@ -10,10 +10,15 @@ namespace IQMContracts
 {
     public interface IIQMFeature { }
 
+    /// <summary>
+    /// The control of a processing plugin, shown in the tile layer panel.
+    /// </summary>
+    public class IQMFeatureControl : UserControl { }
+
     public interface IIQMFeatureGUI
     {
         string DefaultPythonScriptPath { get; set; }
-        Control IQMControl { get; }
+        IQMFeatureControl IQMControl { get; }
     }
 
     public interface IIQMFeatureProcessing<TScore, TData>
