@@ -2,7 +2,9 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Windows;
 using System.Windows.Input;
+using System.Windows.Threading;
 using Maps.Plugins.Interfaces;
 
 namespace Maps.Common.Services
@@ -86,7 +88,19 @@ namespace Maps.Plugins.ViewModels
 
         public void Execute(object parameter) => execute(parameter);
 
-        public void RaiseCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+        /// <summary>
+        /// Raises CanExecuteChanged on the UI thread, where WPF's command sources listen.
+        /// </summary>
+        public void RaiseCanExecuteChanged()
+        {
+            Dispatcher dispatcher = Application.Current?.Dispatcher;
+            if (dispatcher != null && !dispatcher.CheckAccess())
+            {
+                dispatcher.BeginInvoke(new Action(RaiseCanExecuteChanged));
+                return;
+            }
+            CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+        }
     }
 }
 
