@@ -73,15 +73,12 @@ namespace Maps.Plugins.ViewModels
         private readonly Action<object> execute;
         private readonly Func<object, bool> canExecute;
 
-        public string Name { get; }
-
         public event EventHandler CanExecuteChanged;
 
         public MapsCommand(Action<object> execute, Func<object, bool> canExecute, string name)
         {
             this.execute = execute;
             this.canExecute = canExecute;
-            Name = name;
         }
 
         public bool CanExecute(object parameter) => canExecute == null || canExecute(parameter);
