@@ -116,9 +116,14 @@ namespace Maps.Host
         public bool DialogNotAgain { get; set; }
         public List<MessageBoxDialog> ShownDialogs { get; } = new List<MessageBoxDialog>();
 
+        /// <summary>
+        /// Whether the jobs of this host can be stopped.
+        /// </summary>
+        public bool JobsSupportStop { get; set; } = true;
+
         public JobDirectorState State { get; private set; }
         public bool CanStop => State == JobDirectorState.Running;
-        public bool CurrentJobSupportsStop => State == JobDirectorState.Running;
+        public bool CurrentJobSupportsStop => JobsSupportStop && State == JobDirectorState.Running;
 
         public T GetService<T>() where T : class => this as T;
 

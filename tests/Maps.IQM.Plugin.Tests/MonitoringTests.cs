@@ -44,6 +44,17 @@ namespace Maps.IQM.Plugin.Tests
         }
 
         [Fact]
+        public void ALowScoreInAJobThatCannotStopLeavesTheLaterTilesChecked()
+        {
+            plugin.Host.JobsSupportStop = false;
+
+            plugin.Host.Acquire(plugin.Layer, 0, 0);
+
+            Assert.True(plugin.Layer.AllTilesAreAcquired);
+            Assert.Equal("Image Quality Monitor", Assert.Single(plugin.Host.ShownDialogs).Title);
+        }
+
+        [Fact]
         public void ALayerWithIqmOffOrWithoutItsScriptIsNotScored()
         {
             parameters.Enabled = false;

@@ -275,6 +275,10 @@ namespace Maps.IQM.Plugin.Manager
                 jobDirector.CanStartChanged += ContinueOrStopAcquisition;
                 jobDirector.Stop();
             }
+            else
+            {
+                currentDialog = null;
+            }
         }
 
         internal void ContinueOrStopAcquisition(object sender, EventArgs e)
