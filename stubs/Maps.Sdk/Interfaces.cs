@@ -33,7 +33,7 @@ namespace Maps.Plugins.Interfaces
         void Close();
         IList<IWorkflow> GetWorkflows();
         void InitializeWorkflows(IWorkflowCreator creator);
-        void Initialize(IServiceLocator serviceFactory);
+        void Initialize(IServiceLocator serviceLocator);
     }
 
     public interface ILayer

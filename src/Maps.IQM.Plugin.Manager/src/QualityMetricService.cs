@@ -51,10 +51,10 @@ namespace Maps.IQM.Plugin.Manager
 
             private set
             {
-                var pluginQM = featureProcessing as IIQMFeatureGUI;
-                if (pluginQM != null && pluginQM.DefaultPythonScriptPath != value)
+                var guiPlugin = featureProcessing as IIQMFeatureGUI;
+                if (guiPlugin != null && guiPlugin.DefaultPythonScriptPath != value)
                 {
-                    pluginQM.DefaultPythonScriptPath = value;
+                    guiPlugin.DefaultPythonScriptPath = value;
                 }
             }
         }

@@ -55,7 +55,7 @@ namespace Maps.IQM.Plugin
         public void InitializeWorkflows(IWorkflowCreator creator)
         { }
 
-        public void Initialize(IServiceLocator serviceFactory)
+        public void Initialize(IServiceLocator serviceLocator)
         {
             if (!Active)
             {
@@ -64,7 +64,7 @@ namespace Maps.IQM.Plugin
 
             if (!string.IsNullOrWhiteSpace(IQMConfiguration.DefaultPluginFolderPath))
             {
-                serviceFactory
+                serviceLocator
                     .GetService<IConfigurationProvider>()
                     .Register(PluginGuidHolder.Guid, "IQM");
 
@@ -82,15 +82,15 @@ namespace Maps.IQM.Plugin
                     Log.Error(this, "Error when loading processing plugins for IQM.", ex);
                 }
 
-                TileLayerDataCache<IqmLayerParameters> dataCache = new TileLayerDataCache<IqmLayerParameters>(this.PluginGuid, serviceFactory);
+                TileLayerDataCache<IqmLayerParameters> dataCache = new TileLayerDataCache<IqmLayerParameters>(this.PluginGuid, serviceLocator);
                 QualityMetricService metricService = new QualityMetricService(iqmPlugin, dataCache, errorMessage);
 
-                IUIPopulationService layerManagerService = serviceFactory.GetService<IUIPopulationService>();
+                IUIPopulationService uiPopulationService = serviceLocator.GetService<IUIPopulationService>();
 
                 TileSetIqmControlViewModel tileSetIqmControlViewModel = new TileSetIqmControlViewModel(iqmPlugin, metricService);
                 TileSetIqmControl tileSetIqmControl = new TileSetIqmControl() { DataContext = tileSetIqmControlViewModel };
 
-                layerManagerService.AddControl(new TileSetIqmControlPlugin(tileSetIqmControl, this.PluginGuid));
+                uiPopulationService.AddControl(new TileSetIqmControlPlugin(tileSetIqmControl, this.PluginGuid));
             }
             else
             {

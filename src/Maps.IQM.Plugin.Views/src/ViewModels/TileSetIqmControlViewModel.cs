@@ -95,9 +95,9 @@ namespace Maps.IQM.Plugin.ViewModels
 
             currentProcessingPlugin = processingPlugin as IIQMFeatureProcessing<double, string>;
 
-            if (processingPlugin is IIQMFeatureGUI ctrl)
+            if (processingPlugin is IIQMFeatureGUI guiPlugin)
             {
-                MetricControl = ctrl.IQMControl;
+                MetricControl = guiPlugin.IQMControl;
             }
 
             if (processingPlugin is IIQMLiveMetric livePlugin)
@@ -112,7 +112,7 @@ namespace Maps.IQM.Plugin.ViewModels
             // It's useful to update the IQM control information file name visibility.
             if (processingPlugin is INotifyPropertyChanged notifier)
             {
-                notifier.PropertyChanged += PropertyChangedPlugin_PropertyChanged;
+                notifier.PropertyChanged += ProcessingPlugin_PropertyChanged;
             }
 
             if (processingPlugin != null)
@@ -139,7 +139,7 @@ namespace Maps.IQM.Plugin.ViewModels
                 }
                 if (currentProcessingPlugin is INotifyPropertyChanged notifier)
                 {
-                    notifier.PropertyChanged -= PropertyChangedPlugin_PropertyChanged;
+                    notifier.PropertyChanged -= ProcessingPlugin_PropertyChanged;
                 }
 
                 qualityMetricService.RequestRefreshLayer -= MetricService_RequestRefreshLayer;
@@ -199,7 +199,7 @@ namespace Maps.IQM.Plugin.ViewModels
             }
         }
 
-        private void PropertyChangedPlugin_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        private void ProcessingPlugin_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if (e.PropertyName == nameof(IIQMFeatureProcessing<double, string>.ProcessingData) && CanEditParameters)
             {
